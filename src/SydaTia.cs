@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Windows.Storage;
 using XiaoWeiOffLineSDK;
 using System.Collections.Generic;
-using Windows.Media.SpeechRecognition;
 using VoiceAI;
 using VoiceAI.VoiceResponse;
 using System.IO;
@@ -11,12 +10,6 @@ using System.Reflection;
 using System.Timers;
 using SydaTia.Diagnostics;
 using SydaTia.ResponseData;
-using Windows.Storage.Streams;
-using Windows.Media.Audio;
-using Windows.Media.Capture;
-using Windows.Media.Core;
-using Windows.Media.MediaProperties;
-using Windows.Media.Render;
 
 namespace SydaTia
 {
