@@ -1,6 +1,6 @@
 // Stand-in for the host application's contract (namespaces VoiceAI and VoiceAI.VoiceResponse).
 // The host hands this contract in and it can't be had here; these are only the members that
-// SydaTia and its example call.
+// SydaTia offers its host and that the example and the tests read.
 using System;
 using System.Threading.Tasks;
 
@@ -27,8 +27,6 @@ namespace VoiceAI
     {
         ResponseType ResponseType { get; }
         ErrorCode ErrorCode { get; }
-        object DataContext { get; }
-        string SkillId { get; }
         string RequestText { get; }
         string ResponseText { get; }
         bool RestoreInHistory { get; }
