@@ -162,16 +162,24 @@ namespace SydaTia
 
                 //检索timer延时300ms，所以先检索一次
                 Task.Delay(300).Wait();
-                DetectState();
+                // A result, an abort or an engine error may have ended the session meanwhile; a
+                // session that no longer runs is not polled.
+                if (isRunning)
+                {
+                    DetectState();
+                }
 
-                detectTimer.Start();
+                if (isRunning)
+                {
+                    detectTimer.Start();
+                }
             });
         }
 
         /// <summary>
-        /// The isRunning guard makes repeat calls no-ops, so the timer, an abort and a result can
-        /// all call it. The engine stop runs on a worker thread, so the caller does not wait for
-        /// it.
+        /// The isRunning guard makes repeat calls no-ops, so the timer, an abort, a result and an
+        /// engine error can all call it. The engine stop runs on a worker thread, so the caller does
+        /// not wait for it, and it is skipped when a new session has started by then.
         /// </summary>
         public void StopSpeechRecognize()
         {
@@ -186,7 +194,12 @@ namespace SydaTia
             {
                 Debug.WriteLine($"StopSpeechRecognize start");
 
-                offLineSDK.OffLine_RockhopperFSStopEngine();
+                // A session started since the stop was asked for has restarted the engine, and
+                // stopping it would end that session.
+                if (!isRunning)
+                {
+                    offLineSDK.OffLine_RockhopperFSStopEngine();
+                }
                 Debug.WriteLine($"StopSpeechRecognize end");
             });
         }
@@ -258,11 +271,11 @@ namespace SydaTia
                 ResponseReceived?.Invoke(ResponseCreator.GetDefaultResponse(OfflineModeRequestText, "离线模式运行中，连网我会更聪明哦...", "ms-appx:///Xiaowei/Assets/Audios/Offline/OffLineModeTooltip.mp3"));
             }
 
-            // Marks the session as matched before the timers stop, so the engine-end handler will
-            // not also send the unmatched hint.
+            // Marks the session as matched before it stops, so the engine-end handler will not
+            // also send the unmatched hint.
             canRecongnise = true;
 
-            recogTimer.Stop();
+            StopSpeechRecognize();
 
             //调试 关闭一直检索
             detectTimer.Stop();
@@ -335,7 +348,7 @@ namespace SydaTia
             }
             else
             {
-                recogTimer.Stop();
+                StopSpeechRecognize();
                 detectTimer.Stop();
                 SpeechRecognizeEnded?.Invoke();
                 ResponseReceived?.Invoke(ResponseCreator.GetErrorResponse());

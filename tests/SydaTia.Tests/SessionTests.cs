@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using SydaTia.Diagnostics;
 using VoiceAI;
@@ -22,12 +23,17 @@ namespace SydaTia.Tests
         private readonly TaskCompletionSource<string> listening = NewWait<string>();
         private readonly TaskCompletionSource<bool> ended = NewWait<bool>();
         private readonly TaskCompletionSource<IResponseData> response = NewWait<IResponseData>();
+        private int responses;
 
         public SessionTests()
         {
             voiceAI.SpeechRecognizing += text => listening.TrySetResult(text);
             voiceAI.SpeechRecognizeEnded += () => ended.TrySetResult(true);
-            voiceAI.ResponseReceived += data => response.TrySetResult(data);
+            voiceAI.ResponseReceived += data =>
+            {
+                Interlocked.Increment(ref responses);
+                response.TrySetResult(data);
+            };
         }
 
         [Fact]
@@ -53,6 +59,41 @@ namespace SydaTia.Tests
                 Debug.LogReceived -= onLog;
             }
             Assert.Contains("[SydaTia] : offLineSDK:StartSpeechRecognize", log);
+        }
+
+        [Fact]
+        public async Task SessionStartedAtTheAnswerHearsItsPhrase()
+        {
+            // The answered session's engine stop waits until the next session has started, as when
+            // a host starts it at once.
+            var nextStarted = new ManualResetEventSlim();
+            var stopped = NewWait<bool>();
+            Action<string> onLog = line =>
+            {
+                if (line.EndsWith("StopSpeechRecognize start"))
+                {
+                    nextStarted.Wait(Limit);
+                }
+                else if (line.EndsWith("StopSpeechRecognize end"))
+                {
+                    stopped.TrySetResult(true);
+                }
+            };
+            await StartSession();
+            Debug.LogReceived += onLog;
+            try
+            {
+                await Say("调 高 音量\tSOUND.VOLUME_UP\t30\n");
+                voiceAI.StartSpeechRecognize();
+                nextStarted.Set();
+                await stopped.Task.WaitAsync(Limit);
+                await Say("锁屏\tLOCK.LOCK\n");
+            }
+            finally
+            {
+                Debug.LogReceived -= onLog;
+            }
+            Assert.Equal(2, responses);
         }
 
         [Fact]
@@ -106,6 +147,25 @@ namespace SydaTia.Tests
             Assert.True(ended.Task.IsCompleted);
             Assert.Equal(ErrorCode.Error, data.ErrorCode);
             Assert.False(data.RestoreInHistory);
+        }
+
+        [Theory]
+        [InlineData("调 高 音量\tSOUND.VOLUME_UP\t30\n")]
+        [InlineData("")]
+        public async Task SessionEndedBeforeTheFirstPollAnswersOnce(string line)
+        {
+            // The session's worker blocks a pool thread until its first poll; with as few pool
+            // threads as cores, the push below could wait until after that poll.
+            ThreadPool.SetMinThreads(8, 8);
+            await voiceAI.InitializeAsync();
+            voiceAI.StartSpeechRecognize();
+            await voiceAI.SendSpeechAudio(Encoding.UTF8.GetBytes(line));
+            await response.Task.WaitAsync(Limit);
+
+            await Say("锁屏\tLOCK.LOCK\n");
+            await Task.Delay(TimeSpan.FromSeconds(1.5));
+            Assert.Equal(1, responses);
+            Assert.False(listening.Task.IsCompleted);
         }
 
         private async Task StartSession()
