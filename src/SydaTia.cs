@@ -37,7 +37,7 @@ namespace SydaTia
         /// Set only once a phrase has produced a response; the engine-end handler reads it to tell
         /// a matched session from an unmatched one.
         /// </summary>
-        private bool canRecongnise = false;
+        private bool isRecognized = false;
         private bool isRunning = false;
         /// <summary>
         /// Once set, late utterance callbacks are dropped; StartSpeechRecognize clears it only
@@ -143,7 +143,7 @@ namespace SydaTia
         {
             // Cleared at each start so engine end can treat a session with no match as
             // unrecognized.
-            canRecongnise = false;
+            isRecognized = false;
             int ret = offLineSDK.OffLine_RockhopperFSStartEngine();
             if (ret != 0)
             {
@@ -273,7 +273,7 @@ namespace SydaTia
 
             // Marks the session as matched before it stops, so the engine-end handler will not
             // also send the unmatched hint.
-            canRecongnise = true;
+            isRecognized = true;
 
             StopSpeechRecognize();
 
@@ -319,7 +319,7 @@ namespace SydaTia
                 case (int)OFFLINE_EngineEventCode.FS_EVENT_ENGINE_END:
                     // Only a session that hit the speaking timeout with no match gets the hint
                     // here; a matched session has already answered in the utterance callback.
-                    if (!canRecongnise && isRecogTimeout)
+                    if (!isRecognized && isRecogTimeout)
                     {
                         //没有匹配时候engine end不触发回调唤起，需要人为的关闭timer和说话标志
                         Debug.WriteLine("ROCKHOPPER EVENT NOT RECOGNIZE ");
