@@ -8,9 +8,6 @@ namespace SydaTia
         public const string SetBrightnessOk = @"ms-appx:///Xiaowei\DefaultAudios\SetBrightnessOk.mp3";
         public const string SetVolumeOk = @"ms-appx:///Xiaowei\DefaultAudios\SetVolumeOk.mp3";
         public const string Ok = @"ms-appx:///Xiaowei\DefaultAudios\haode.mp3";
-        /// <summary>
-        /// SydaTia.cs writes this same path inline instead of using the constant.
-        /// </summary>
         public const string OffLineModeTooltip = @"ms-appx:///Xiaowei/Assets/Audios/Offline/OffLineModeTooltip.mp3";
     }
 }

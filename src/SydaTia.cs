@@ -268,7 +268,7 @@ namespace SydaTia
             }
             else
             {
-                ResponseReceived?.Invoke(ResponseCreator.GetDefaultResponse(OfflineModeRequestText, "离线模式运行中，连网我会更聪明哦...", "ms-appx:///Xiaowei/Assets/Audios/Offline/OffLineModeTooltip.mp3"));
+                ResponseReceived?.Invoke(ResponseCreator.GetDefaultResponse(OfflineModeRequestText, ResponseText.OffLineModeTooltip, Audios.OffLineModeTooltip));
             }
 
             // Marks the session as matched before it stops, so the engine-end handler will not
@@ -286,7 +286,7 @@ namespace SydaTia
         {
             Debug.WriteLine("HandleUnrecognizedCommand");
             SpeechRecognizeEnded?.Invoke();
-            ResponseReceived?.Invoke(ResponseCreator.GetDefaultResponse(OfflineModeRequestText, "离线模式运行中，连网我会更聪明哦...", "ms-appx:///Xiaowei/Assets/Audios/Offline/OffLineModeTooltip.mp3"));
+            ResponseReceived?.Invoke(ResponseCreator.GetDefaultResponse(OfflineModeRequestText, ResponseText.OffLineModeTooltip, Audios.OffLineModeTooltip));
         }
 
         #region 离线事件回调
