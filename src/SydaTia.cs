@@ -123,14 +123,14 @@ namespace SydaTia
 
                 if (iRet != 0)
                 {
-                    Debug.WriteLine($"offline call back is set error");
+                    Debug.WriteLine("offline call back is set error");
                 }
 
                 OffLineSDK.FSSetEventCallback += OffLineSDK_FSSetEventCallback;
                 iRet = offLineSDK.OffLine_RockhopperFSSetEventCallback();
                 if (iRet != 0)
                 {
-                    Debug.WriteLine($"OffLine RockhopperFSSetEventCallback is initial error");
+                    Debug.WriteLine("OffLine RockhopperFSSetEventCallback is initial error");
                 }
             }).ConfigureAwait(false);
         }
@@ -192,7 +192,7 @@ namespace SydaTia
 
             Task.Run(() =>
             {
-                Debug.WriteLine($"StopSpeechRecognize start");
+                Debug.WriteLine("StopSpeechRecognize start");
 
                 // A session started since the stop was asked for has restarted the engine, and
                 // stopping it would end that session.
@@ -200,7 +200,7 @@ namespace SydaTia
                 {
                     offLineSDK.OffLine_RockhopperFSStopEngine();
                 }
-                Debug.WriteLine($"StopSpeechRecognize end");
+                Debug.WriteLine("StopSpeechRecognize end");
             });
         }
 
@@ -218,8 +218,7 @@ namespace SydaTia
 
             return await Task.Run(() =>
             {
-                OffLine_RockhopperDataType dataType = OffLine_RockhopperDataType.ROCKHOPPER_DATA_TYPE_PCM;
-                int iRet1 = offLineSDK.OffLine_RockhopperFSPushData(wfst_text, wfst_text.Length, dataType);
+                int iRet1 = offLineSDK.OffLine_RockhopperFSPushData(wfst_text, wfst_text.Length, OffLine_RockhopperDataType.ROCKHOPPER_DATA_TYPE_PCM);
                 Debug.WriteLine($"offline DefaultRockhopperFSPushData ret is {iRet1}");
 
                 if (iRet1 < 0)
@@ -252,7 +251,7 @@ namespace SydaTia
         {
             if (!isRunning || isRecogTimeout)
             {
-                Debug.WriteLine($"Offline has stoped or timeout, ignore this result");
+                Debug.WriteLine("Offline has stoped or timeout, ignore this result");
                 return 0;
             }
             Debug.WriteLine("Offline recognized ,result:" + UtteranceText);
@@ -344,7 +343,7 @@ namespace SydaTia
             int ret = offLineSDK.OffLine_RockhopperFSGetStatistics();
             if (ret == 0)
             {
-                this.SpeechRecognizing?.Invoke("你好，我在听");
+                SpeechRecognizing?.Invoke("你好，我在听");
             }
             else
             {
@@ -493,7 +492,7 @@ namespace SydaTia
             var type = responseControlTypeMap[skill];
             var url = responseAudioMap[skill];
 
-            var pcResult = new ResponseData.PCControlResponseData()
+            var pcResult = new PCControlResponseData()
             {
                 ErrorCode = ErrorCode.Success,
                 RequestText = requestText,
