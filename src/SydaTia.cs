@@ -97,11 +97,11 @@ namespace SydaTia
         {
             await Task.Run(async () =>
             {
-                string fileUrl = @"OffLineGenerateFile";
-                await ApplicationData.Current.LocalFolder.CreateFolderAsync(fileUrl, CreationCollisionOption.OpenIfExists);
+                string resultFolderName = @"OffLineGenerateFile";
+                await ApplicationData.Current.LocalFolder.CreateFolderAsync(resultFolderName, CreationCollisionOption.OpenIfExists);
                 // The engine gets a plain file path, so the folder is created through the storage
                 // API first and its path built by hand.
-                string fileResultPath = ApplicationData.Current.LocalFolder.Path + @"\" + fileUrl;
+                string fileResultPath = ApplicationData.Current.LocalFolder.Path + @"\" + resultFolderName;
 
                 var root_Path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
@@ -208,7 +208,7 @@ namespace SydaTia
         /// Pushes one PCM buffer. Returns 0 when not running or when the push succeeds; only
         /// negative engine codes are passed on.
         /// </summary>
-        public async Task<int> SendSpeechAudio(byte[] wfst_text)
+        public async Task<int> SendSpeechAudio(byte[] data)
         {
             if (!isRunning)
             {
@@ -218,12 +218,12 @@ namespace SydaTia
 
             return await Task.Run(() =>
             {
-                int iRet1 = offLineSDK.OffLine_RockhopperFSPushData(wfst_text, wfst_text.Length, OffLine_RockhopperDataType.ROCKHOPPER_DATA_TYPE_PCM);
-                Debug.WriteLine($"offline DefaultRockhopperFSPushData ret is {iRet1}");
+                int iRet = offLineSDK.OffLine_RockhopperFSPushData(data, data.Length, OffLine_RockhopperDataType.ROCKHOPPER_DATA_TYPE_PCM);
+                Debug.WriteLine($"offline DefaultRockhopperFSPushData ret is {iRet}");
 
-                if (iRet1 < 0)
+                if (iRet < 0)
                 {
-                    return iRet1;
+                    return iRet;
                 }
 
                 return 0;
@@ -500,11 +500,11 @@ namespace SydaTia
                 Type = type,
                 TTSUrl = url
             };
-            if (double.TryParse(value, out var tmp))
+            if (double.TryParse(value, out var percent))
             {
                 // Numbers are read as percent: value 30 with SetVolumeDown gives 30 / 100 * -1 =
                 // -0.3.
-                pcResult.Value = tmp / 100 * factorMap[skill];
+                pcResult.Value = percent / 100 * factorMap[skill];
             }
             else
             {
