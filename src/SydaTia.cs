@@ -123,14 +123,14 @@ namespace SydaTia
 
                 if (iRet != 0)
                 {
-                    Debug.WriteLine("offline call back is set error");
+                    Debug.WriteLine($"offline call back is set error");
                 }
 
                 OffLineSDK.FSSetEventCallback += OffLineSDK_FSSetEventCallback;
                 iRet = offLineSDK.OffLine_RockhopperFSSetEventCallback();
                 if (iRet != 0)
                 {
-                    Debug.WriteLine("OffLine RockhopperFSSetEventCallback is initial error");
+                    Debug.WriteLine($"OffLine RockhopperFSSetEventCallback is initial error");
                 }
             }).ConfigureAwait(false);
         }
@@ -192,7 +192,7 @@ namespace SydaTia
 
             Task.Run(() =>
             {
-                Debug.WriteLine("StopSpeechRecognize start");
+                Debug.WriteLine($"StopSpeechRecognize start");
 
                 // A session started since the stop was asked for has restarted the engine, and
                 // stopping it would end that session.
@@ -200,7 +200,7 @@ namespace SydaTia
                 {
                     offLineSDK.OffLine_RockhopperFSStopEngine();
                 }
-                Debug.WriteLine("StopSpeechRecognize end");
+                Debug.WriteLine($"StopSpeechRecognize end");
             });
         }
 
@@ -251,7 +251,7 @@ namespace SydaTia
         {
             if (!isRunning || isRecogTimeout)
             {
-                Debug.WriteLine("Offline has stoped or timeout, ignore this result");
+                Debug.WriteLine($"Offline has stoped or timeout, ignore this result");
                 return 0;
             }
             Debug.WriteLine("Offline recognized ,result:" + UtteranceText);
@@ -343,7 +343,7 @@ namespace SydaTia
             int ret = offLineSDK.OffLine_RockhopperFSGetStatistics();
             if (ret == 0)
             {
-                SpeechRecognizing?.Invoke("你好，我在听");
+                this.SpeechRecognizing?.Invoke("你好，我在听");
             }
             else
             {
